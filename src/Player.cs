@@ -17,6 +17,8 @@ namespace ExternalMotionPlayer
 
         Timer th;
 
+        EventHandler thTick;
+
         bool First = true;
 
         private IContainer components = null;
@@ -40,7 +42,8 @@ namespace ExternalMotionPlayer
 
             // Polls every 500 ms, so the end of the sound is noticed within half a second.
             th = new Timer() { Interval = 500, Enabled = true };
-            th.Tick += (s, e) => { updateSoundInfo(); };
+            thTick = (s, e) => { updateSoundInfo(); };
+            th.Tick += thTick;
         }
 
         private void PlayNextSound()
@@ -108,8 +111,9 @@ namespace ExternalMotionPlayer
 
         protected override void OnClosing(CancelEventArgs e)
         {
-            th.Tick -= (s, args) => { updateSoundInfo(); };
+            th.Tick -= thTick;
             th.Stop();
+            th.Dispose();
             base.OnClosing(e);
             // The sound is stopped before the device it belongs to is disposed.
             if (_currentSound != null)
