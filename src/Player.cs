@@ -15,9 +15,9 @@ namespace ExternalMotionPlayer
 
         private FMODNet.Sound _currentSound;
 
-        Timer th;
+        Timer pollTimer;
 
-        EventHandler thTick;
+        EventHandler pollTimerTick;
 
         bool First = true;
 
@@ -41,9 +41,9 @@ namespace ExternalMotionPlayer
             });
 
             // Polls every 500 ms, so the end of the sound is noticed within half a second.
-            th = new Timer() { Interval = 500, Enabled = true };
-            thTick = (s, e) => { updateSoundInfo(); };
-            th.Tick += thTick;
+            pollTimer = new Timer() { Interval = 500, Enabled = true };
+            pollTimerTick = (s, e) => { updateSoundInfo(); };
+            pollTimer.Tick += pollTimerTick;
         }
 
         private void PlayNextSound()
@@ -111,9 +111,9 @@ namespace ExternalMotionPlayer
 
         protected override void OnClosing(CancelEventArgs e)
         {
-            th.Tick -= thTick;
-            th.Stop();
-            th.Dispose();
+            pollTimer.Tick -= pollTimerTick;
+            pollTimer.Stop();
+            pollTimer.Dispose();
             base.OnClosing(e);
             // The sound is stopped before the device it belongs to is disposed.
             if (_currentSound != null)
