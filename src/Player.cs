@@ -9,7 +9,7 @@ namespace ExternalMotionPlayer
 {
     public class Player : Form
     {
-        private SoundInfo SoundFilename = null;
+        private SoundInfo soundInfo = null;
 
         private FMODNet.SoundDevice device = new FMODNet.SoundDevice();
 
@@ -31,7 +31,7 @@ namespace ExternalMotionPlayer
 
         private void PlayForm(string filename)
         {
-            SoundFilename = new SoundInfo(filename);
+            soundInfo = new SoundInfo(filename);
 
             device.Initialize(new SoundDeviceConfiguration
             {
@@ -48,12 +48,12 @@ namespace ExternalMotionPlayer
 
         private void PlayNextSound()
         {
-            if (SoundFilename == null)
+            if (soundInfo == null)
                 return;
 
-            var snd = device.CreateSound(SoundFilename.Filename);
+            var snd = device.CreateSound(soundInfo.Filename);
             _currentSound = snd;
-            snd.Name = Path.GetFileName(SoundFilename.Filename);
+            snd.Name = Path.GetFileName(soundInfo.Filename);
             snd.Play();
             SetTitle(snd);
             // Closes the form once playback reaches the sound's full length. This works together
