@@ -42,7 +42,7 @@ namespace ExternalMotionPlayer
 
             // Polls every 500 ms, so the end of the sound is noticed within half a second.
             pollTimer = new Timer() { Interval = 500, Enabled = true };
-            pollTimerTick = (s, e) => { updateSoundInfo(); };
+            pollTimerTick = (s, e) => { CheckCurrentSound(); };
             pollTimer.Tick += pollTimerTick;
         }
 
@@ -55,21 +55,21 @@ namespace ExternalMotionPlayer
             _currentSound = snd;
             snd.Name = Path.GetFileName(soundInfo.Filename);
             snd.Play();
-            SetTitle(snd);
+            CloseIfSoundEnded(snd);
             // Closes the form once playback reaches the sound's full length. This works together
             // with the position check on the timer.
             snd.AddCallback((uint)snd.Length, (s, t) => CloseForm());
         }
 
-        private void updateSoundInfo()
+        private void CheckCurrentSound()
         {
             var snd = _currentSound;
             if (snd == null || snd.Channel == null)
                 return;
-            SetTitle(snd);
+            CloseIfSoundEnded(snd);
         }
 
-        private void SetTitle(FMODNet.Sound snd)
+        private void CloseIfSoundEnded(FMODNet.Sound snd)
         {
             if (snd == null || snd.Channel == null)
                 return;
